@@ -1,0 +1,9 @@
+using System;
+
+namespace Import
+{
+  public interface IExternalFileHandler
+  {
+    Boolean GetModel(ImportFile file);
+  }
+}
