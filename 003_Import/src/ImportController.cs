@@ -18,7 +18,7 @@ namespace Import
         /// the most recent constructor call.
         /// </summary>
         static public SynchronizationContext UIContext;
-        protected IList<ImportFile> _model;
+        protected IList<ImportFile> _model = new List<ImportFile>();
         public UserLayerManagement _userLayerManagement = new UserLayerManagement();
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Import.Helpers;
 
 namespace Import
 {
@@ -17,7 +16,8 @@ namespace Import
         {
             FILE = 0,
             LABEL,
-            BLOCK
+            BLOCK,
+            PREFER_LABEL
         };
 
         public enum FileExtension
@@ -370,10 +370,7 @@ namespace Import
 
             foreach (LayerColorItem updateLCI in updateSet)
             {
-                // The || short-circuits, so once a change has been found the remaining items are
-                // never applied. Only the first visibility change is stored here, even though the
-                // whole set is passed to the third-party model.
-                bChanged = bChanged || _layerSettings.UpdateLayerSettings(updateLCI);
+                bChanged = _layerSettings.UpdateLayerSettings(updateLCI) || bChanged;
             }
 
             if (bChanged == true)

@@ -847,6 +847,8 @@ namespace Import
             _z = z;
         }
 
+        public Point(double x, double y) : this(x, y, 0.0) {}
+
         /// <summary>
         /// The angle is in radians measured from the +X axis, and z is always 0. For example,
         /// centre (1, 2), dist 2, angle 0 gives (3, 2); angle pi/2 gives (1, 4).
