@@ -10,7 +10,7 @@ namespace Tests
 {
     public class Form1Tests
     {
-        private static string JobFile(string settings)
+        internal static string JobFile(string settings)
         {
             return MyNestingXMLTests.Write(MyNestingXMLTests.Job("AcmeCam", "InitialSpacing=\"2\" EdgeSpacing=\"5\" " + settings,
                 "<Sheet Name=\"S1\" Quantity=\"1\" X=\"0\" Y=\"0\"><External>" + MyNestingXMLTests.Rect(0, 0, 100, 60) + "</External></Sheet>",
@@ -18,7 +18,7 @@ namespace Tests
                 MyNestingXMLTests.Rect(0, 0, 30, 20) + "</External></Part></Cluster>"));
         }
 
-        private static string NewExportFile()
+        internal static string NewExportFile()
         {
             string path = Path.GetTempFileName();
             File.Delete(path);
