@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -25,6 +26,15 @@ namespace Tests
             return path;
         }
 
+        /// <summary>
+        /// The "X Y" of each placement on the first nested sheet of an export file.
+        /// </summary>
+        internal static IEnumerable<string> FirstSheetPlacements(string export)
+        {
+            XElement sheet = XDocument.Load(export).Root.Element("NestResult").Element("NestedSheets").Element("Sheet");
+            return sheet.Elements("Placement").Select(p => p.Attribute("X").Value + " " + p.Attribute("Y").Value);
+        }
+
         private static void ClickSave(Form1 form)
         {
             ((Button)form.Controls.Find("saveButton", true).Single()).PerformClick();
@@ -47,8 +57,7 @@ namespace Tests
                 ClickSave(form);
                 Assert.Equal(1, form.ReturnCode);
             }
-            XElement sheet = XDocument.Load(export).Root.Element("NestResult").Element("NestedSheets").Element("Sheet");
-            Assert.Equal(new[] { "5 5", "37 5" }, sheet.Elements("Placement").Select(p => p.Attribute("X").Value + " " + p.Attribute("Y").Value));
+            Assert.Equal(new[] { "5 5", "37 5" }, FirstSheetPlacements(export));
         }
 
         [Fact]

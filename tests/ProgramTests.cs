@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using MyNestingClientLightApp;
 using Xunit;
 
@@ -35,8 +34,7 @@ namespace Tests
                 Application.Idle -= closeOpenWindow;
                 Environment.SetEnvironmentVariable(ActivationUriVariable, null);
             }
-            XElement sheet = XDocument.Load(export).Root.Element("NestResult").Element("NestedSheets").Element("Sheet");
-            Assert.Equal(new[] { "5 5", "37 5" }, sheet.Elements("Placement").Select(p => p.Attribute("X").Value + " " + p.Attribute("Y").Value));
+            Assert.Equal(new[] { "5 5", "37 5" }, Form1Tests.FirstSheetPlacements(export));
         }
 
         [Fact]
