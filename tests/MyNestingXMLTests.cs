@@ -108,6 +108,23 @@ namespace Tests
             ManagedGeometry disc = job.Problem.Parts.Single().LayeredGeometry.NestGeometry;
             Assert.Equal("Profile", disc.GetACDName());
             Assert.Equal(Math.PI * 100 / 4, disc.Area, 6);
+
+            foreach (string id in new[] { "AcmeCam", "SheetCam01" })
+            {
+                var unspaced = new MyNestingXML(Write(sheetCam.Replace("SheetCam01", id).Replace("InitialSpacing=\"4\" MinSpacing=\"9\"", "SuppressImportErrors=\"true\"")));
+                Assert.Equal(new[] { 1.0, 1.0, 1.0 }, new[] { unspaced.Spacing, unspaced.MinSpacingAllowed, unspaced.SheetEdgeSpacing });
+            }
+        }
+
+        [Fact]
+        public void FileWithoutRootElement_ReadsNothing()
+        {
+            string path = Write("<?xml version=\"1.0\"?><Other><Thing/></Other>");
+            var read = System.Threading.Tasks.Task.Run(() => new MyNestingXML(path));
+
+            Assert.True(read.Wait(10000));
+            Assert.Equal(MyNestingXML.NoVendor, read.Result.VendorID);
+            Assert.Empty(read.Result.Problem.Parts);
         }
 
         [Fact]

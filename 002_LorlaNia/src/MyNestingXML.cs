@@ -254,10 +254,11 @@ namespace LorlaNia
             {
 
                 // Skips forward to the root element. Any other element names before it are
-                // ignored. If the file has no such element, Read hits the end and the loop never
-                // exits.
+                // ignored. If the file has no such element, Read hits the end and nothing is
+                // imported.
                 while (!reader.Name.StartsWith("MyNestingData"))
-                    reader.Read();
+                    if (!reader.Read())
+                        break;
                 string strVendorID = reader.GetAttribute("ID");
 
                 _arcOffsetModifier = 1;
@@ -386,15 +387,15 @@ namespace LorlaNia
                 }
 
                 reader.Read();
-                // This default does not survive: TryParse with an out argument writes 0 on
-                // failure, so a missing or bad spacing becomes 0, not 1. The same holds for the
-                // minimum spacing.
+                // A missing spacing keeps the default of 1. The same holds for the minimum
+                // spacing.
                 _initialSpacing = 1;
-                
-                Double.TryParse(initialSpacing, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out _initialSpacing);
+                if (initialSpacing != null)
+                    Double.TryParse(initialSpacing, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out _initialSpacing);
                 _units = units;
                 _minSpacingValue = 1;
-                Double.TryParse(minSpacingValue, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out _minSpacingValue);
+                if (minSpacingValue != null)
+                    Double.TryParse(minSpacingValue, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out _minSpacingValue);
                 // Edge spacing falls back to the part spacing when the attribute is missing.
                 _initialEdgeSpacing = _initialSpacing;
                 if (edgeSpacing != null)
@@ -692,10 +693,12 @@ namespace LorlaNia
 
                 reader.Read();
                 _initialSpacing = 1;
-                Double.TryParse(initialSpacing, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out _initialSpacing);
+                if (initialSpacing != null)
+                    Double.TryParse(initialSpacing, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out _initialSpacing);
                 _units = units;
                 _minSpacingValue = 1;
-                Double.TryParse(minSpacingValue, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out _minSpacingValue);
+                if (minSpacingValue != null)
+                    Double.TryParse(minSpacingValue, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out _minSpacingValue);
                 _initialEdgeSpacing = _initialSpacing;
                 if (edgeSpacing != null)
                     Double.TryParse(edgeSpacing, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out _initialEdgeSpacing);
