@@ -34,7 +34,7 @@ namespace Tests
 
         private static void AddLayerItems(Model root, Model model)
         {
-            IEnumerable<ImportedItem> items = model._texts.Cast<ImportedItem>().Concat(model._linesAndArcs).Concat(model._loops);
+            IEnumerable<ImportedItem> items = model._texts.Cast<ImportedItem>().Concat(model._linesAndArcs).Concat(model._loops).Concat(model._ellipses);
             foreach (ImportedItem item in items)
             {
                 LayerColorItem lci = new LayerColorItem { LayerName = item.LayerName, Color = item.Color, LineType = item.LineType };
@@ -191,6 +191,55 @@ namespace Tests
             part = Identify(preferred, "Cut", LayerColorItem.LayerType.Cut, "Text", LayerColorItem.LayerType.Attach).Single();
             Assert.Equal("plate", part.Name);
             Assert.Equal(new[] { "plate", "P-1" }, part.Labels);
+
+            Part copy = part.Clone();
+            Assert.Equal("plate", copy.Name);
+            Assert.Equal(part.Labels, copy.Labels);
+            Assert.Equal(part.AttachedItems, copy.AttachedItems);
+
+            ImportFile nested = Generate("nested.dxf", m =>
+            {
+                Rect(m, "Cut", 0, 0, 100, 50);
+                Rect(m, "Cut", 40, 10, 50, 30);
+                Rect(m, "Cut", 50, 15, 10, 10);
+                m._texts.Add(Label("Text", "OUT", 10, 40));
+                m._texts.Add(Label("Text", "IN", 55, 20));
+            });
+            List<Part> parts = Identify(nested, "Cut", LayerColorItem.LayerType.Cut, "Text", LayerColorItem.LayerType.Attach);
+            Assert.Equal(new[] { "OUT", "IN" }, parts.Select(p => p.Name));
+            Assert.Equal(new[] { 2, 2 }, parts.Select(p => p.Labels.Count));
+        }
+
+        [Fact]
+        public void Identify_EllipseTurnsWithTheModelAboutTheRotationOrigin()
+        {
+            ImportFile file = Generate("ellipse.dxf", m =>
+            {
+                m._ellipses.Add(On("Cut", new Ellipse(100, 0, 0, 20, 10, 0, 2 * Math.PI, 0)));
+                m.Rotate(0, 0, Math.PI / 2);
+            });
+            Part part = Identify(file, "Cut", LayerColorItem.LayerType.Cut).Single();
+
+            Assert.Equal(new[] { -10.0, 80.0, 10.0, 120.0 }, new[] { part.MinX, part.MinY, part.MaxX, part.MaxY }.Select(v => Math.Round(v, 2)));
+        }
+
+        [Fact]
+        public void Identify_FailureIsHeldInTheFilesErrorMessage()
+        {
+            ImportFile file = Generate("plate.dxf", Plate);
+            file.PartNameType = ImportFile.DefaultPartName.BLOCK;
+            var done = new TaskCompletionSource<bool>();
+            ImportProcesses.RunPartFactoryAsync(file, Assign(file, "Cut", LayerColorItem.LayerType.Cut), "session", "file",
+                (f, session, id) => { done.TrySetResult(true); return true; });
+            Assert.True(done.Task.Wait(10000));
+            Assert.Equal("Block naming not implemented", file.ErrorMessage);
+            Assert.False(file.IsValid);
+
+            file.ErrorMessage = null;
+            new ImportController(new SynchronizationContext()).AddItem(file);
+            file.IsMM = false;
+            WaitUntil(() => file.HasError);
+            Assert.False(file.IsValid);
         }
 
         [Fact]
@@ -351,6 +400,18 @@ namespace Tests
                 Assert.Equal(parts[i].AttachedItems.Count, read[i].AttachedItems.Count);
             }
             Assert.Equal("P-1", ((Text)read.Single(p => p.Name == "P-1").AttachedItems[0])._lines[0]);
+
+            Text blank = Label("Text", "", 0, 0);
+            blank._lines.Clear();
+            var written = new StringWriter();
+            using (XmlWriter writer = XmlWriter.Create(written))
+                blank.WriteXml(writer);
+            var readBack = new Text();
+            XmlReader textReader = XmlReader.Create(new StringReader(written.ToString()));
+            textReader.ReadToFollowing("Text");
+            Assert.True(Task.Run(() => readBack.ReadXml(textReader)).Wait(10000));
+            Assert.Empty(readBack._lines);
+            Assert.Equal("Text", textReader.Name);
         }
     }
 }

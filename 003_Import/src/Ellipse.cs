@@ -52,6 +52,7 @@ namespace Import
 
         public override void Rotate(Rotation rotation)
         {
+            rotation.RotatePoint(_centre);
             // The angle is kept within [0, 2π] after adding the rotation.
             _angle += rotation._angle;
             while (_angle > 2 * Math.PI)

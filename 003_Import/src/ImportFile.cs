@@ -250,13 +250,17 @@ namespace Import
         /// <summary>
         /// The model holds geometry scaled by ratio2/ratio1, so only the relative change is
         /// applied. Going from 1:1 to 1:2 scales by 2, and then from 1:2 to 2:1 scales by 0.5/2 =
-        /// 0.25. Nothing happens until a model exists, so a ratio set before that point is dropped.
-        /// A ratio1 of zero gives a division by zero.
+        /// 0.25. A ratio set before a model exists is only stored, and the model is scaled by it
+        /// when it arrives. A ratio1 of zero gives a division by zero.
         /// </summary>
         public void SetScaleRatio(double ratio1, double ratio2)
         {
             if (_importModel == null)
+            {
+                _scaleRatio1 = ratio1;
+                _scaleRatio2 = ratio2;
                 return;
+            }
 
             // Return if there is nothing to do.
             if ((_scaleRatio1 == ratio1) && (_scaleRatio2 == ratio2))
@@ -499,7 +503,7 @@ namespace Import
                 ImportController.UIContext.Post(
                 (state) =>
                 {
-                    PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+                    PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
                 },
                 null);
         }

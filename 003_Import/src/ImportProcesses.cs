@@ -85,7 +85,10 @@ namespace Import
                 return file;
             }).ContinueWith(t =>
             {
-                // Called even if the visibility update threw an exception.
+                // Called even if the visibility update threw an exception, which the file's
+                // ErrorMessage then holds.
+                if (t.Exception != null)
+                    file.ErrorMessage = t.Exception.InnerException.Message;
                 callbackOnComplete(file, sessionId, fileId);
             });
         }
@@ -101,6 +104,8 @@ namespace Import
                 PartFactory.DoImport(file, ct);
             }).ContinueWith(t =>
             {
+                if (t.Exception != null)
+                    file.ErrorMessage = t.Exception.InnerException.Message;
                 callbackOnComplete(file, sessionId, fileId);
             });
         }

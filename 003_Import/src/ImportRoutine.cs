@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 
 namespace Import
@@ -317,10 +318,11 @@ namespace Import
 
         /// <summary>
         /// Splines and ellipses are first converted into loops and paths on attachModel itself,
-        /// which changes the passed model. Each item goes to the first part whose outer outline
-        /// strictly contains one of its test points. Failing that, it goes to the first part within
-        /// a squared distance of 1, which is a distance of 1. Items matching neither are not
-        /// attached. Parts are in model order at this point, not sorted by area.
+        /// which changes the passed model. Each item goes to the last part whose outer outline
+        /// strictly contains one of its test points; a part inside another's hole comes after it,
+        /// so the innermost part wins. Failing that, it goes to the first part within a squared
+        /// distance of 1, which is a distance of 1. Items matching neither are not attached. Parts
+        /// are in model order at this point, not sorted by area.
         /// </summary>
         private static void AttachToParts(Model attachModel, List<Part> parts, CancellationToken ct)
         {
@@ -360,7 +362,7 @@ namespace Import
             {
                 //Only attach a point to one part
                 bool found = false;
-                foreach (Part part in parts)
+                foreach (Part part in Enumerable.Reverse(parts))
                 {
                     if (PointInsideHelper.PointInsideLoop(part.ExternalLoop, point, false) > 0)
                     {
@@ -389,7 +391,7 @@ namespace Import
             {
                 bool found = false;
                 Point mid = prim.GetMidPoint();
-                foreach (Part part in parts)
+                foreach (Part part in Enumerable.Reverse(parts))
                 {
                     if (PointInsideHelper.PointInsideLoop(part.ExternalLoop, prim.Start, false) > 0 || PointInsideHelper.PointInsideLoop(part.ExternalLoop, prim.End, false) > 0 || PointInsideHelper.PointInsideLoop(part.ExternalLoop, mid, false) > 0)
                     {
@@ -430,7 +432,7 @@ namespace Import
                     mid = loop._primitives[loop._primitives.Count / 2].Start;
                 }
                 bool found = false;
-                foreach (Part part in parts)
+                foreach (Part part in Enumerable.Reverse(parts))
                 {
                     if (PointInsideHelper.PointInsideLoop(part.ExternalLoop, start, false) > 0 || PointInsideHelper.PointInsideLoop(part.ExternalLoop, end, false) > 0 || PointInsideHelper.PointInsideLoop(part.ExternalLoop, mid, false) > 0)
                     {
@@ -471,7 +473,7 @@ namespace Import
                 }
 
                 bool found = false;
-                foreach (Part part in parts)
+                foreach (Part part in Enumerable.Reverse(parts))
                 {
                     foreach (Point point in testPoints)
                     {
@@ -514,7 +516,7 @@ namespace Import
             {
                 //Only attach a Text to one part
                 bool found = false;
-                foreach (Part part in parts)
+                foreach (Part part in Enumerable.Reverse(parts))
                 {
                     if (PointInsideHelper.PointInsideLoop(part.ExternalLoop, text._insertionPoint, false) > 0)
                     {

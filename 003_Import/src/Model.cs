@@ -472,11 +472,15 @@ namespace Import
         }
 
         /// <summary>
-        /// Loops are deep-copied, so moving the copy leaves the source part unchanged.
+        /// Loops are deep-copied, so moving the copy leaves the source part unchanged. The name,
+        /// labels and attached items are copied too; the attached items themselves are shared.
         /// </summary>
         public Part(Part other)
         {
             _sourceFile = other._sourceFile;
+            _name = other._name;
+            _labels = new List<string>(other._labels);
+            _attachedItems.AddRange(other._attachedItems);
             _bSelected = other._bSelected;
             _external = other._external.Clone();
             foreach (ClosedLoop internalLoop in other._internals)
@@ -722,7 +726,7 @@ namespace Import
             {
                 // Raised through the UI synchronisation context, so handlers run later on that
                 // context's thread, not inside the setter.
-                ImportController.UIContext.Post(msg => PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName)), null);
+                ImportController.UIContext.Post(msg => PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName)), null);
             }
         }
  

@@ -101,6 +101,10 @@ namespace Import
         {
           //nop
         }
+        catch (Exception e)
+        {
+          importFile.ErrorMessage = e.Message;
+        }
       }, null, delay, Timeout.Infinite);
     }
 

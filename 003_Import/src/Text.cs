@@ -454,7 +454,9 @@ namespace Import
             string backwardsStr = reader.GetAttribute("Backwards");
 
             reader.Read();
-            reader.Read(); // Finish this node
+            // An empty <Lines/> has no end element, so the reader stays on it.
+            if (!reader.IsEmptyElement)
+                reader.Read(); // Finish this node
 
             // All children in reader
             while (reader.Name != "Lines")
@@ -464,6 +466,8 @@ namespace Import
                     string line = reader.ReadElementContentAsString();
                     _lines.Add(line);
                 }
+                else
+                    reader.Read();
             }
             reader.Read();
 
