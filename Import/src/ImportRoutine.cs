@@ -47,39 +47,39 @@ namespace Import
 
                 foreach (Spline spline in cm._cutGeometry._splines)
                 {
-                    ImportedItem item = ImportRoutine.ConvertSpline(spline);
+                    ImportedItem item = ConvertSpline(spline);
                     if (item is Polygon)
                     {
                         importSet._closedLoops.Add(item as Polygon);
                     }
                     else if (item is OpenLoop)
                     {
-                        importSet._joinedPaths.Add(new ImportRoutine.JoinedPath(item));
+                        importSet._joinedPaths.Add(new JoinedPath(item));
                     }
 
                     ct.ThrowIfCancellationRequested();
                 }
                 foreach (Ellipse ellipse in cm._cutGeometry._ellipses)
                 {
-                    ImportedItem item = ImportRoutine.ConvertEllipse(ellipse);
+                    ImportedItem item = ConvertEllipse(ellipse);
                     if (item is Polygon)
                     {
                         importSet._closedLoops.Add(item as Polygon);
                     }
                     else if (item is OpenLoop)
                     {
-                        importSet._joinedPaths.Add(new ImportRoutine.JoinedPath(item));
+                        importSet._joinedPaths.Add(new JoinedPath(item));
                     }
 
                     ct.ThrowIfCancellationRequested();
                 }
                 foreach (Primitive p in cm._cutGeometry._linesAndArcs)
                 {
-                    importSet._joinedPaths.Add(new ImportRoutine.JoinedPath(p.Clone()));
+                    importSet._joinedPaths.Add(new JoinedPath(p.Clone()));
                 }
                 foreach (OpenLoop path in cm._cutGeometry._paths)
                 {
-                    importSet._joinedPaths.Add(new ImportRoutine.JoinedPath(path.Clone()));
+                    importSet._joinedPaths.Add(new JoinedPath(path.Clone()));
                 }
                 foreach (ClosedLoop loop in cm._cutGeometry._loops)
                 {
@@ -165,7 +165,7 @@ namespace Import
 
                 // Paths that never closed into loops are returned as unused geometry rather than
                 // dropped.
-                foreach (ImportRoutine.JoinedPath path in importSet._joinedPaths)
+                foreach (JoinedPath path in importSet._joinedPaths)
                 {
                     pm.UnusedGeometry.AddRange(path._primitives);
                 }
@@ -229,7 +229,7 @@ namespace Import
                     List<SplinePoint> lPoints = poly.GetPoints();
                     if (lPoints != null)
                     {
-                        List<Primitive> lPrimitives = ImportRoutine.LineArcFitting(lPoints, 0.01, false);
+                        List<Primitive> lPrimitives = LineArcFitting(lPoints, 0.01, false);
                         Polygon newPoly = new Polygon();
                         foreach (Primitive p in lPrimitives)
                         {
@@ -329,7 +329,7 @@ namespace Import
             //Convert the splines and ellipses into Closed and Open loops, and then add them to the paths/loops lists, so they can be attached
             foreach (Spline spline in attachModel._splines)
             {
-                ImportedItem item = ImportRoutine.ConvertSpline(spline);
+                ImportedItem item = ConvertSpline(spline);
                 if (item is Polygon)
                 {
                     attachModel._loops.Add(item as Polygon);
@@ -344,7 +344,7 @@ namespace Import
             attachModel._splines.Clear();
             foreach (Ellipse ellipse in attachModel._ellipses)
             {
-                ImportedItem item = ImportRoutine.ConvertEllipse(ellipse);
+                ImportedItem item = ConvertEllipse(ellipse);
                 if (item is Polygon)
                 {
                     attachModel._loops.Add(item as Polygon);
@@ -377,7 +377,7 @@ namespace Import
                     //It's on an edge somewhere, so see if it's within tolerance of a loop
                     foreach (Part part in parts)
                     {
-                        if (PointOnHelper.PointOnPart(part, point, ImportRoutine.ATTACH_TOLERANCE_SQR))
+                        if (PointOnHelper.PointOnPart(part, point, ATTACH_TOLERANCE_SQR))
                         {
                             found = true;
                             part.AttachedItems.Add(point);
@@ -406,7 +406,7 @@ namespace Import
                     //It's on an edge somewhere, so see if it's within tolerance of a loop
                     foreach (Part part in parts)
                     {
-                        if (PointOnHelper.PointOnPart(part, prim.Start, ImportRoutine.ATTACH_TOLERANCE_SQR) || PointOnHelper.PointOnPart(part, prim.End, ImportRoutine.ATTACH_TOLERANCE_SQR) || PointOnHelper.PointOnPart(part, mid, ImportRoutine.ATTACH_TOLERANCE_SQR))
+                        if (PointOnHelper.PointOnPart(part, prim.Start, ATTACH_TOLERANCE_SQR) || PointOnHelper.PointOnPart(part, prim.End, ATTACH_TOLERANCE_SQR) || PointOnHelper.PointOnPart(part, mid, ATTACH_TOLERANCE_SQR))
                         {
                             found = true;
                             part.AttachedItems.Add(prim);
@@ -447,7 +447,7 @@ namespace Import
                     //It's on an edge somewhere, so see if it's within tolerance of a loop
                     foreach (Part part in parts)
                     {
-                        if (PointOnHelper.PointOnPart(part, start, ImportRoutine.ATTACH_TOLERANCE_SQR) || PointOnHelper.PointOnPart(part, end, ImportRoutine.ATTACH_TOLERANCE_SQR) || PointOnHelper.PointOnPart(part, mid, ImportRoutine.ATTACH_TOLERANCE_SQR))
+                        if (PointOnHelper.PointOnPart(part, start, ATTACH_TOLERANCE_SQR) || PointOnHelper.PointOnPart(part, end, ATTACH_TOLERANCE_SQR) || PointOnHelper.PointOnPart(part, mid, ATTACH_TOLERANCE_SQR))
                         {
                             part.AttachedItems.Add(loop);
                             found = true;
@@ -497,7 +497,7 @@ namespace Import
                     {
                         foreach (Point point in testPoints)
                         {
-                            if (PointOnHelper.PointOnPart(part, point, ImportRoutine.ATTACH_TOLERANCE_SQR))
+                            if (PointOnHelper.PointOnPart(part, point, ATTACH_TOLERANCE_SQR))
                             {
                                 part.AttachedItems.Add(loop);
                                 found = true;
@@ -531,7 +531,7 @@ namespace Import
                     //It's on an edge somewhere, so see if it's within tolerance of a loop
                     foreach (Part part in parts)
                     {
-                        if (PointOnHelper.PointOnPart(part, text._insertionPoint, ImportRoutine.ATTACH_TOLERANCE_SQR))
+                        if (PointOnHelper.PointOnPart(part, text._insertionPoint, ATTACH_TOLERANCE_SQR))
                         {
                             found = true;
                             part.AttachedItems.Add(text);
@@ -844,9 +844,9 @@ namespace Import
             double toleranceMax = 1.1;
             for (double i = 0.0001; i <= toleranceMax; i *= 10)
             {
-                ImportRoutine.JoinPaths(subImport, i, ct);
+                JoinPaths(subImport, i, ct);
             }
-            ImportRoutine.CreatePolygons(subImport, toleranceMax, ct);
+            CreatePolygons(subImport, toleranceMax, ct);
         }
 
         /// <summary>
@@ -861,13 +861,13 @@ namespace Import
             {
                 ct.ThrowIfCancellationRequested();
 
-                ImportRoutine.JoinedPath join = subImport._joinedPaths[i];
+                JoinedPath join = subImport._joinedPaths[i];
                 for (int j = 0; j < subImport._joinedPaths.Count; j++)
                 {
                     ct.ThrowIfCancellationRequested();
                     if (j != i)
                     {
-                        ImportRoutine.JoinedPath test = subImport._joinedPaths[j];
+                        JoinedPath test = subImport._joinedPaths[j];
                         double endStartSqr = join.End.DistanceSqrToPoint(test.Start);
                         double endEndSqr = join.End.DistanceSqrToPoint(test.End);
                         // Only the nearer end of the test path is tried. Otherwise a short path
@@ -973,7 +973,7 @@ namespace Import
             {
                 ct.ThrowIfCancellationRequested();
 
-                ImportRoutine.JoinedPath join = subImport._joinedPaths[i];
+                JoinedPath join = subImport._joinedPaths[i];
                 if (join._primitives.Count >= 2)//Need at least two primitives to make a polygon
                 {
                     double endStartSqr = join.End.DistanceSqrToPoint(join.Start);
@@ -1003,13 +1003,13 @@ namespace Import
         private static List<Part> MakeLoopsIntoParts(ImportSubset importSet, ClosedLoop potentialFrame, CancellationToken ct, out bool bFrameRemoved)
         {
             List<ClosedLoop> loops = importSet._closedLoops;
-            ImportRoutine.ContainsContained frame = null;
+            ContainsContained frame = null;
 
-            List<ImportRoutine.ContainsContained> containsInfo = new List<ImportRoutine.ContainsContained>();
+            List<ContainsContained> containsInfo = new List<ContainsContained>();
 
             foreach (ClosedLoop loop in loops)
             {
-                ImportRoutine.ContainsContained single = new ImportRoutine.ContainsContained(loop);
+                ContainsContained single = new ContainsContained(loop);
                 containsInfo.Add(single);
                 if (loop == potentialFrame)
                 {
@@ -1019,12 +1019,12 @@ namespace Import
 
             for (int i = 0; i < containsInfo.Count; i++)
             {
-                ImportRoutine.ContainsContained outer = containsInfo[i];
+                ContainsContained outer = containsInfo[i];
                 for (int j = 0; j < containsInfo.Count; j++)
                 {
                     if (i != j)
                     {
-                        ImportRoutine.ContainsContained inner = containsInfo[j];
+                        ContainsContained inner = containsInfo[j];
                         ct.ThrowIfCancellationRequested();
 
                         if (Contains(outer.Loop, inner.Loop))
@@ -1045,10 +1045,10 @@ namespace Import
             {
                 //Remove any loops outside the frame that are small compared to it, or polygons starting within its bounds
                 double areaLimit = frame.Loop.GetArea() * AREA_REMOVAL_FACTOR;
-                List<ImportRoutine.ContainsContained> frameSignRequest = new List<ImportRoutine.ContainsContained>();
+                List<ContainsContained> frameSignRequest = new List<ContainsContained>();
                 for (int i = containsInfo.Count - 1; i > -1; i--)
                 {
-                    ImportRoutine.ContainsContained single = containsInfo[i];
+                    ContainsContained single = containsInfo[i];
                     if (single != frame)
                     {
                         if (!single.ContainedBy.Contains(frame))
@@ -1077,7 +1077,7 @@ namespace Import
                         }
                     }
                 }
-                foreach (ImportRoutine.ContainsContained single in frameSignRequest)
+                foreach (ContainsContained single in frameSignRequest)
                 {
                     containsInfo.Remove(single);
                 }
@@ -1087,7 +1087,7 @@ namespace Import
                 if (frame.Contains.Count == (containsInfo.Count - 1))
                 {
                     //Then it's just the frame at the top level now
-                    foreach (ImportRoutine.ContainsContained inner in frame.Contains)
+                    foreach (ContainsContained inner in frame.Contains)
                     {
                         //Remove from inner so that GetContainsTree will work
                         inner.ContainedBy.Remove(frame);
@@ -1098,10 +1098,10 @@ namespace Import
             }
 
             //Arrange into a containment tree - the 'Child' loops stay with their parent as its internal loops.
-            ImportRoutine.ContainsTreeNode root = GetContainsTree(containsInfo);
+            ContainsTreeNode root = GetContainsTree(containsInfo);
             ct.ThrowIfCancellationRequested();
 
-            List<ImportRoutine.ContainsTreeNode> allNodes = new List<ImportRoutine.ContainsTreeNode>();
+            List<ContainsTreeNode> allNodes = new List<ContainsTreeNode>();
 
             //We only care about the Children of the top level bports - all non-top level loops should have
             //been absorbed back into these ports
@@ -1110,8 +1110,8 @@ namespace Import
             //Promote any loops inside a child loop to be parts of their own
             for (int iContain = 0; iContain < allNodes.Count; iContain++)
             {
-                List<ImportRoutine.ContainsTreeNode> lChildList = allNodes[iContain].Children;
-                foreach (ImportRoutine.ContainsTreeNode c in lChildList)
+                List<ContainsTreeNode> lChildList = allNodes[iContain].Children;
+                foreach (ContainsTreeNode c in lChildList)
                 {
                     if (c.Children.Count > 0)
                     {
@@ -1124,10 +1124,10 @@ namespace Import
             }
 
             List<Part> parts = new List<Part>();
-            foreach (ImportRoutine.ContainsTreeNode ext in allNodes)
+            foreach (ContainsTreeNode ext in allNodes)
             {
                 Part port = new Part("", ext.Loop);
-                foreach (ImportRoutine.ContainsTreeNode pr in ext.Children)
+                foreach (ContainsTreeNode pr in ext.Children)
                 {
                     port.AddInternal(pr.Loop);
                 }
@@ -1142,13 +1142,13 @@ namespace Import
         /// leftovers lies on the loop's border, or connects to a line that does. Loose lines are
         /// used because border segments that failed to close often remain as open paths.
         /// </summary>
-        private static bool CalculateFrameCertainty(ClosedLoop closedLoop, List<ImportRoutine.JoinedPath> paths)
+        private static bool CalculateFrameCertainty(ClosedLoop closedLoop, List<JoinedPath> paths)
         {
             //Extract all the perfectly horiz or verti lines from the original geometry
             List<Line> horizLines = new List<Line>();
             List<Line> vertiLines = new List<Line>();
 
-            foreach (ImportRoutine.JoinedPath path in paths)
+            foreach (JoinedPath path in paths)
             {
                 foreach (Primitive prim in path._primitives)
                 {
@@ -1300,9 +1300,9 @@ namespace Import
             return PointInsideHelper.LoopInsideLoop(outer, other);
         }
 
-        private static ImportRoutine.ContainsTreeNode GetContainsTree(List<ImportRoutine.ContainsContained> containsInfo)
+        private static ContainsTreeNode GetContainsTree(List<ContainsContained> containsInfo)
         {
-            ImportRoutine.ContainsTreeNode root = new ImportRoutine.ContainsTreeNode(null);
+            ContainsTreeNode root = new ContainsTreeNode(null);
 
             //Remove any from the top level that NEED to be inside something
             for (int i = containsInfo.Count - 1; i > -1; i--)
@@ -1316,8 +1316,8 @@ namespace Import
             //Now a list of top level loops remains
             for (int i = 0; i < containsInfo.Count; i++)
             {
-                List<ImportRoutine.ContainsContained> lNextLevel = new List<ImportRoutine.ContainsContained>();
-                foreach (ImportRoutine.ContainsContained loop in containsInfo[i].Contains)
+                List<ContainsContained> lNextLevel = new List<ContainsContained>();
+                foreach (ContainsContained loop in containsInfo[i].Contains)
                 {
                     // This removal is what lets the recursive call find the next level. Without it
                     // every child would still show this loop as a container, would be removed at
@@ -1327,11 +1327,11 @@ namespace Import
                 }
 
                 //Make this loop into a node
-                ImportRoutine.ContainsTreeNode mainNode = new ImportRoutine.ContainsTreeNode(containsInfo[i].Loop);
+                ContainsTreeNode mainNode = new ContainsTreeNode(containsInfo[i].Loop);
 
                 //Add the children to it
-                ImportRoutine.ContainsTreeNode subNode = GetContainsTree(lNextLevel);
-                foreach (ImportRoutine.ContainsTreeNode child in subNode.Children)
+                ContainsTreeNode subNode = GetContainsTree(lNextLevel);
+                foreach (ContainsTreeNode child in subNode.Children)
                 {
                     mainNode.Children.Add(child);
                 }
@@ -1354,7 +1354,7 @@ namespace Import
 
         private class ImportSubset
         {
-            internal List<ImportRoutine.JoinedPath> _joinedPaths = new List<ImportRoutine.JoinedPath>();
+            internal List<JoinedPath> _joinedPaths = new List<JoinedPath>();
             internal List<ClosedLoop> _closedLoops = new List<ClosedLoop>();
         }
 
@@ -1418,10 +1418,10 @@ namespace Import
         {
             private ClosedLoop _loop;
             public ClosedLoop Loop { get { return _loop; } }
-            public List<ImportRoutine.ContainsContained> Contains { get { return _contains; } }
-            public List<ImportRoutine.ContainsContained> ContainedBy { get { return _containedBy; } }
-            private List<ImportRoutine.ContainsContained> _contains = new List<ImportRoutine.ContainsContained>();
-            private List<ImportRoutine.ContainsContained> _containedBy = new List<ImportRoutine.ContainsContained>();
+            public List<ContainsContained> Contains { get { return _contains; } }
+            public List<ContainsContained> ContainedBy { get { return _containedBy; } }
+            private List<ContainsContained> _contains = new List<ContainsContained>();
+            private List<ContainsContained> _containedBy = new List<ContainsContained>();
 
             internal ContainsContained(ClosedLoop loop)
             {
@@ -1433,8 +1433,8 @@ namespace Import
         {
             private ClosedLoop _loop;
             public ClosedLoop Loop { get { return _loop; } }
-            public List<ImportRoutine.ContainsTreeNode> Children { get { return _children; } }
-            private List<ImportRoutine.ContainsTreeNode> _children = new List<ImportRoutine.ContainsTreeNode>();
+            public List<ContainsTreeNode> Children { get { return _children; } }
+            private List<ContainsTreeNode> _children = new List<ContainsTreeNode>();
 
             internal ContainsTreeNode(ClosedLoop loop)
             {
