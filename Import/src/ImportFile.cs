@@ -52,7 +52,7 @@ namespace Import
         #region Private Member variables
 
         // Options that get defined when the import file gets added.
-        private DefaultPartName _NamePartBy = DefaultPartName.LABEL;
+        private DefaultPartName _namePartBy = DefaultPartName.LABEL;
         private bool _importBlocksSeparately = false;
 
         // Properties read from the dwg or dxf.
@@ -93,12 +93,12 @@ namespace Import
         {
             get
             {
-                return _NamePartBy;
+                return _namePartBy;
             }
 
             set
             {
-                _NamePartBy = value;
+                _namePartBy = value;
             }
         }
 

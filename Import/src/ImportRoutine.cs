@@ -548,10 +548,10 @@ namespace Import
         {
             SplineCreator splineCreator = new SplineCreator();
 
-            double promotionTolSqr = 1;
+            double linesPerUnit = 1;
             double arcToleranceSqr = ArcTolSqr;
             double totalLength = 0;
-            List<SplinePoint> pPoints = splineCreator.GetPoints(spline, promotionTolSqr, out totalLength);
+            List<SplinePoint> pPoints = splineCreator.GetPoints(spline, linesPerUnit, out totalLength);
             // When the evaluator gives no points, the fit points are used directly.
             if (pPoints.Count == 0)
             {//fallback on the fitting points.
@@ -1045,7 +1045,7 @@ namespace Import
             {
                 //Remove any loops outside the frame that are small compared to it, or polygons starting within its bounds
                 double areaLimit = frame.Loop.GetArea() * AREA_REMOVAL_FACTOR;
-                List<ContainsContained> frameSignRequest = new List<ContainsContained>();
+                List<ContainsContained> loopsToRemove = new List<ContainsContained>();
                 for (int i = containsInfo.Count - 1; i > -1; i--)
                 {
                     ContainsContained single = containsInfo[i];
@@ -1055,7 +1055,7 @@ namespace Import
                         {
                             if (single.Loop.GetArea() < areaLimit)
                             {
-                                frameSignRequest.Add(single);
+                                loopsToRemove.Add(single);
                             }
                             else
                             {
@@ -1065,19 +1065,19 @@ namespace Import
                                     Polygon pol = (single.Loop as Polygon);
                                     if ((pol._primitives[0].Start._x > (frame.Loop.MinX - 1)) && (pol._primitives[0].Start._x < (frame.Loop.MaxX + 1)) && (pol._primitives[0].Start._y > (frame.Loop.MinY - 1)) && (pol._primitives[0].Start._y < (frame.Loop.MaxY + 1)))
                                     {
-                                        frameSignRequest.Add(single);
+                                        loopsToRemove.Add(single);
                                     }
                                 }
                                 else
                                 {
-                                    frameSignRequest.Clear();
+                                    loopsToRemove.Clear();
                                     break;
                                 }
                             }
                         }
                     }
                 }
-                foreach (ContainsContained single in frameSignRequest)
+                foreach (ContainsContained single in loopsToRemove)
                 {
                     containsInfo.Remove(single);
                 }
@@ -1103,8 +1103,8 @@ namespace Import
 
             List<ContainsTreeNode> allNodes = new List<ContainsTreeNode>();
 
-            //We only care about the Children of the top level bports - all non-top level loops should have
-            //been absorbed back into these ports
+            //We only care about the Children of the top level parts - all non-top level loops should have
+            //been absorbed back into these parts
             allNodes.AddRange(root.Children);
 
             //Promote any loops inside a child loop to be parts of their own
@@ -1126,12 +1126,12 @@ namespace Import
             List<Part> parts = new List<Part>();
             foreach (ContainsTreeNode ext in allNodes)
             {
-                Part port = new Part("", ext.Loop);
+                Part part = new Part("", ext.Loop);
                 foreach (ContainsTreeNode pr in ext.Children)
                 {
-                    port.AddInternal(pr.Loop);
+                    part.AddInternal(pr.Loop);
                 }
-                parts.Add(port);
+                parts.Add(part);
             }
 
             return parts;
@@ -1320,8 +1320,8 @@ namespace Import
                 foreach (ContainsContained loop in containsInfo[i].Contains)
                 {
                     // This removal is what lets the recursive call find the next level. Without it
-                    // every child would still show this loop as a container, would be removed at
-                    // line 1207, and the subtree would come out empty.
+                    // every child would still show this loop as a container, would be removed by the
+                    // recursive call's first loop, and the subtree would come out empty.
                     loop.ContainedBy.Remove(containsInfo[i]);  //Not necessary for this point onwards, only for sorting for the next level
                     lNextLevel.Add(loop);
                 }

@@ -45,9 +45,9 @@ namespace Import
       }
 
 
-      Int32 bInside = PointInsideLoop(outer, ptOfInterest);
+      Int32 winding = PointInsideLoop(outer, ptOfInterest);
       // Only a positive winding count means inside.
-      return (bInside > 0);
+      return (winding > 0);
     }
 
 

@@ -138,44 +138,44 @@ namespace Import
       }
 
 
-      LayerColourItemWithStats lciMatched2 = null;
+      LayerColourItemWithStats lciOverallMatched = null;
       foreach (LayerColourItemWithStats lws in _overallLayerAssignments)
       {
         if (lws._layerColorItem.Equals(lci))
         {
-          lciMatched2 = lws;
+          lciOverallMatched = lws;
           break;
         }
       }
 
-      if (lciMatched2 == null)
+      if (lciOverallMatched == null)
       {
-        lciMatched2 = new LayerColourItemWithStats();
-        lciMatched2._layerColorItem = lci.Clone();
-        _overallLayerAssignments.Add(lciMatched2);
+        lciOverallMatched = new LayerColourItemWithStats();
+        lciOverallMatched._layerColorItem = lci.Clone();
+        _overallLayerAssignments.Add(lciOverallMatched);
       }
 
       //Double weight current assignment, shift others down by one - at Max 50
       if (lci.LayerAssignment == LayerColorItem.LayerType.Ignore)
       {
-        lciMatched2._ignoreCount += 2;
-        lciMatched2._cutCount--;
-        lciMatched2._attachCount--;
+        lciOverallMatched._ignoreCount += 2;
+        lciOverallMatched._cutCount--;
+        lciOverallMatched._attachCount--;
       }
       else if (lci.LayerAssignment == LayerColorItem.LayerType.Cut)
       {
-        lciMatched2._cutCount += 2;
-        lciMatched2._ignoreCount--;
-        lciMatched2._attachCount--;
+        lciOverallMatched._cutCount += 2;
+        lciOverallMatched._ignoreCount--;
+        lciOverallMatched._attachCount--;
       }
       else if (lci.LayerAssignment == LayerColorItem.LayerType.Attach)
       {
-        lciMatched2._attachCount += 2;
-        lciMatched2._cutCount--;
-        lciMatched2._ignoreCount--;
+        lciOverallMatched._attachCount += 2;
+        lciOverallMatched._cutCount--;
+        lciOverallMatched._ignoreCount--;
       }
 
-      lciMatched2.CheckStatsForBounds();
+      lciOverallMatched.CheckStatsForBounds();
     }
 
     public void SaveToStore(Stream stream)

@@ -504,7 +504,7 @@ namespace LorlaNia
                         string angleSetting = reader.GetAttribute("AngleSetting");
                         string canMirror = reader.GetAttribute("CanMirror");
                         string quantity = reader.GetAttribute("Quantity");
-                        string tilt2 = reader.GetAttribute("Tilt");
+                        string clusterTilt = reader.GetAttribute("Tilt");
                         string priority = reader.GetAttribute("Priority");
 
                         // Angle and Tilt are given in radians per cluster and fall back to the
@@ -514,8 +514,8 @@ namespace LorlaNia
                         double tiltRadians = _globalTilt;
                         if (angle != null)
                             Double.TryParse(angle, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out rotationRadians);
-                        if (tilt2 != null)
-                            Double.TryParse(tilt2,  System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out tiltRadians);
+                        if (clusterTilt != null)
+                            Double.TryParse(clusterTilt,  System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out tiltRadians);
                         
                         reader.Read();
 
