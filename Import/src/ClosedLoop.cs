@@ -11,9 +11,9 @@ namespace Import
     {
         public ClosedLoop Clone()
         {
-            if ((this as Circle) is Circle)
+            if (this is Circle)
                 return (this as Circle).Clone();
-            else if ((this as Polygon) is Polygon)
+            else if (this is Polygon)
                 return (this as Polygon).Clone();
             else
                 throw new NotSupportedException();
@@ -50,12 +50,12 @@ namespace Import
         {
             List<ImportedItem> items = new List<ImportedItem>();
 
-            if ((this as Circle) is Circle)
+            if (this is Circle)
             {
                 Circle c = this as Circle;
                 items.Add(c);
             }
-            else if ((this as Polygon) is Polygon)
+            else if (this is Polygon)
             {
                 Polygon p = this as Polygon;
                 foreach (Primitive prim in p._primitives)

@@ -75,14 +75,10 @@ namespace Import
         public Colour(string hexValue)
         {
             int value = Convert.ToInt32(hexValue.Substring(1), 16);
-            int b = (value & 0xFF);
-            int g = (value >> 8 & 0xFF);
-            int r = (value >> 16 & 0xFF);
-            int a = (value >> 24 & 0xFF);
-            _a = ( byte) a;
-            _r = ( byte) r;
-            _g = ( byte) g;
-            _b = ( byte) b;
+            _a = (byte)(value >> 24 & 0xFF);
+            _r = (byte)(value >> 16 & 0xFF);
+            _g = (byte)(value >> 8 & 0xFF);
+            _b = (byte)(value & 0xFF);
         }
         
         public Colour(byte alpha, byte red, byte green, byte blue)
@@ -128,7 +124,7 @@ namespace Import
 
         public bool Equals(Colour colour)
         {
-            if ((object)colour == null)
+            if (colour == null)
             {
                 return false;
             }

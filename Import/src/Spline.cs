@@ -72,8 +72,7 @@ namespace Import
 
         public Spline Clone()
         {
-            Spline spline = new Spline(this);
-            return spline;
+            return new Spline(this);
         }
 
         /// <summary>

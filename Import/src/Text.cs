@@ -223,8 +223,7 @@ namespace Import
 
         public Text Clone()
         {
-            Text text = new Text(this);
-            return text;
+            return new Text(this);
         }
 
         public override void Translate(double xTrans, double yTrans, double zTrans)

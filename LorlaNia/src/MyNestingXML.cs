@@ -64,10 +64,9 @@ namespace LorlaNia
         /// </summary>
         public bool ExportToVendor(string fileName, Result[] results)
         {
-            string path = fileName;
-            if (!string.IsNullOrEmpty(path))
+            if (!string.IsNullOrEmpty(fileName))
             {
-                using (XmlWriter writer = XmlWriter.Create(path))
+                using (XmlWriter writer = XmlWriter.Create(fileName))
                 {
 
                     writer.WriteStartElement("MyNestingResult");
@@ -106,14 +105,13 @@ namespace LorlaNia
         /// </summary>
         public bool ExportToVendor(string fileName, Result result)
         {
-            string path = fileName;
             XmlWriterSettings settings = new XmlWriterSettings();
             if(_indentResultsXML)
                 settings.Indent = true;
             
-            if (!string.IsNullOrEmpty(path))
+            if (!string.IsNullOrEmpty(fileName))
             {
-                using (XmlWriter writer = XmlWriter.Create(path,settings))
+                using (XmlWriter writer = XmlWriter.Create(fileName,settings))
                 {
 
                     writer.WriteStartElement("MyNestingResult");
@@ -406,7 +404,7 @@ namespace LorlaNia
                 Boolean.TryParse(exitAfterBuy, out _bExitAfterBuy);
 
 
-                List<ManagedGeometry> sheets = new System.Collections.Generic.List<ManagedGeometry>();
+                List<ManagedGeometry> sheets = new List<ManagedGeometry>();
                 int sheetCount = 0;
                 while (reader.MoveToContent() == XmlNodeType.Element)
                 {
@@ -418,7 +416,7 @@ namespace LorlaNia
                         string y = reader.GetAttribute("Y");
                         string priority = reader.GetAttribute("Priority");
                         reader.Read();
-                        List<ManagedGeometry> importedGeom = new System.Collections.Generic.List<ManagedGeometry>();
+                        List<ManagedGeometry> importedGeom = new List<ManagedGeometry>();
                         // One failed External profile rejects the sheet. A failed Internal profile
                         // only drops that hole.
                         bool bSheetAdded = true;
@@ -490,7 +488,7 @@ namespace LorlaNia
                 reader.Read();
                 reader.Read();
 
-                List<ManagedGeometry> parts = new System.Collections.Generic.List<ManagedGeometry>();
+                List<ManagedGeometry> parts = new List<ManagedGeometry>();
                 int partCount = 0;
 
                 while (reader.MoveToContent() == XmlNodeType.Element)
@@ -519,8 +517,8 @@ namespace LorlaNia
                         
                         reader.Read();
 
-                        List<ManagedGeometry> importedGeom = new System.Collections.Generic.List<ManagedGeometry>();
-                        List<ManagedGeometry> lines = new System.Collections.Generic.List<ManagedGeometry>();
+                        List<ManagedGeometry> importedGeom = new List<ManagedGeometry>();
+                        List<ManagedGeometry> lines = new List<ManagedGeometry>();
 
                         while (reader.MoveToContent() == XmlNodeType.Element)
                         {
@@ -528,7 +526,7 @@ namespace LorlaNia
                             {
                                 string partName = reader.GetAttribute("Name");
                                 reader.Read();
-                                List<ManagedGeometry> subPart = new System.Collections.Generic.List<ManagedGeometry>();
+                                List<ManagedGeometry> subPart = new List<ManagedGeometry>();
                                 bool bPartAdded = true;
                                 while (reader.MoveToContent() == XmlNodeType.Element)
                                 {
@@ -708,7 +706,7 @@ namespace LorlaNia
                 Boolean.TryParse(exitAfterBuy, out _bExitAfterBuy);
 
 
-                List<ManagedGeometry> sheets = new System.Collections.Generic.List<ManagedGeometry>();
+                List<ManagedGeometry> sheets = new List<ManagedGeometry>();
                 int sheetCount = 0;
                 while (reader.MoveToContent() == XmlNodeType.Element)
                 {
@@ -719,7 +717,7 @@ namespace LorlaNia
                         string x = reader.GetAttribute("X");
                         string y = reader.GetAttribute("Y");
                         reader.Read();
-                        List<ManagedGeometry> importedGeom = new System.Collections.Generic.List<ManagedGeometry>();
+                        List<ManagedGeometry> importedGeom = new List<ManagedGeometry>();
                         bool bSheetAdded = true;
                         while (reader.MoveToContent() == XmlNodeType.Element)
                         {
@@ -781,7 +779,7 @@ namespace LorlaNia
                 reader.Read();
                 reader.Read();
 
-                List<ManagedGeometry> parts = new System.Collections.Generic.List<ManagedGeometry>();
+                List<ManagedGeometry> parts = new List<ManagedGeometry>();
                 int partCount = 0;
 
                 while (reader.MoveToContent() == XmlNodeType.Element)
@@ -797,9 +795,9 @@ namespace LorlaNia
                         string quantity = reader.GetAttribute("Quantity");
                         reader.Read();
 
-                        List<ManagedGeometry> importedGeom = new System.Collections.Generic.List<ManagedGeometry>();
+                        List<ManagedGeometry> importedGeom = new List<ManagedGeometry>();
 						
-						List<ManagedGeometry> lines = new System.Collections.Generic.List<ManagedGeometry>();
+						List<ManagedGeometry> lines = new List<ManagedGeometry>();
 
                         while (reader.MoveToContent() == XmlNodeType.Element)
                         {
@@ -807,7 +805,7 @@ namespace LorlaNia
                             {
 								string partName = reader.GetAttribute("Name");
                                 reader.Read();
-                                List<ManagedGeometry> subPart = new System.Collections.Generic.List<ManagedGeometry>();
+                                List<ManagedGeometry> subPart = new List<ManagedGeometry>();
                                 bool bPartAdded = true;
                                 while (reader.MoveToContent() == XmlNodeType.Element)
                                 {
@@ -909,7 +907,7 @@ namespace LorlaNia
         /// </summary>
         private ManagedGeometry MakeGeometry(XmlReader reader, string name, bool bJoin)
         {
-            List<ManagedGeometry> geom = new System.Collections.Generic.List<ManagedGeometry>();
+            List<ManagedGeometry> geom = new List<ManagedGeometry>();
             while (reader.MoveToContent() == XmlNodeType.Element)
             {
                 if (reader.Name == "Line")
@@ -970,7 +968,7 @@ namespace LorlaNia
         {
             scene.NonLayeredGeometry.Clear();
 
-            List<LayeredGeometry> revParts = new System.Collections.Generic.List<LayeredGeometry>();
+            List<LayeredGeometry> revParts = new List<LayeredGeometry>();
             List<ManagedGeometry> layerGeom = scene.GetAllLayerGeometry();
 
             // Stepping i back after RemoveAt keeps the element that slides into slot i from being

@@ -55,7 +55,7 @@ namespace MyNestingTestShim
                     form.LoadJob(path); 
                 }
 
-            if (args.Length > 1)
+                if (args.Length > 1)
                 {
                     var outputFile = args[1];
 
